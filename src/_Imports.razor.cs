@@ -1,0 +1,8 @@
+namespace Solvolia;
+
+public class _Imports
+{
+    protected void Execute()
+    {
+    }
+}
