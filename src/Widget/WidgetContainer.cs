@@ -178,6 +178,8 @@ public partial class WidgetContainer : ComponentBase
         var nRowItemCount = _items.Where(x => x.PosCol == nCol).Count();
         if (nPos < 0)
             nPos = nRowItemCount;
+        // Rows from the insert position on move down one to make room.
+        _items.Where(x => x.PosCol == nCol && x.PosRow >= nPos).ToList().ForEach(x => x.PosRow++);
 
         var newItem = new WidgetStore
         {

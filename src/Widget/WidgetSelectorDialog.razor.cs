@@ -61,7 +61,7 @@ namespace Solvolia.Widget
                     // Each widget type must declare its own public static WidgetName field;
                     // DeclaredOnly means an inherited one is not found. If two types share a name,
                     // the later one replaces the earlier.
-                    var sname = (string)type.GetField(nameof(BaseWidget.WidgetName), BindingFlags.Static | BindingFlags.Public | BindingFlags.DeclaredOnly).GetValue(null);
+                    var sname = (string)type.GetField(nameof(ProjDescriptionWidget.WidgetName), BindingFlags.Static | BindingFlags.Public | BindingFlags.DeclaredOnly).GetValue(null);
                     _widgets[sname] = type;
                 }
             }

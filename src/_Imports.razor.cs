@@ -1,8 +1,0 @@
-namespace Solvolia;
-
-public class _Imports
-{
-    protected void Execute()
-    {
-    }
-}
