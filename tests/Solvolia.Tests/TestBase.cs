@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Components.Server.ProtectedBrowserStorage;
 using Microsoft.AspNetCore.DataProtection;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.JSInterop;
-using MudBlazor;
 using MudBlazor.Services;
 using Solvolia.Utils;
 using Solvolia.Widget;
@@ -17,7 +16,6 @@ namespace Solvolia.Tests;
 public abstract class TestBase : BunitContext, IAsyncLifetime
 {
 	protected readonly LocalStorageJs Js;
-	protected readonly TestProjectService Project = new();
 
 	protected TestBase()
 	{
@@ -29,7 +27,7 @@ public abstract class TestBase : BunitContext, IAsyncLifetime
 		Services.AddScoped<ProtectedLocalStorage>();
 		Js = new LocalStorageJs(JSInterop.JSRuntime);
 		Services.AddSingleton<IJSRuntime>(Js);
-		Services.AddSingleton<IProjectServiceBase>(Project);
+		Services.AddSingleton<IProjectServiceBase>(new TestProjectService());
 	}
 
 	// MudBlazor's services only dispose asynchronously.
@@ -39,7 +37,7 @@ public abstract class TestBase : BunitContext, IAsyncLifetime
 
 public class TestProjectService : IProjectServiceBase
 {
-	public ProjDTO? CurrentProj { get; set; } = new() { Description = "The test project" };
+	public ProjDTO? CurrentProj { get; } = new() { Description = "The test project" };
 }
 
 /// <summary>
