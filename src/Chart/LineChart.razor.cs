@@ -137,15 +137,15 @@ public partial class LineChart : ComponentBase
         _nVPXOffset = 0;
         if (_fYAxisStep.HasValue)
         {
-            for (float fY = _graphArea.YMin; fY <= _graphArea.YMax; fY += _fYAxisStep.Value)
+            for (float fY = _graphArea.YMin; fY <= _graphArea.YMax + _fYAxisStep.Value / 2; fY += _fYAxisStep.Value)
             {
                 string? strTmp;
                 strTmp = OnYAxisName?.Invoke(fY);
                 if (strTmp == null)
                 {
-                    // Decimal places for Y labels follow the step size. Example: step 0.05 gives
-                    // round(1.30 + 0.5) = 2, so format "0.##"; step 1 or more gives no decimals.
-                    int nTmp = (int) (Math.Round(-Math.Log10(_fYAxisStep.Value) + 0.5));
+                    // Decimal places for Y labels follow the step's own decimals. Example: step
+                    // 0.05 has two, so format "0.##"; a whole step gives no decimals.
+                    int nTmp = ((decimal) _fYAxisStep.Value).Scale;
                     if (nTmp > 0)
                     {
                         var strFormat = "0." + new string('#', nTmp);
@@ -177,14 +177,14 @@ public partial class LineChart : ComponentBase
         _nVPYOffset = 0;
         if (_fXAxisStep.HasValue)
         {
-            for (float fX = _graphArea.XMin; fX <= _graphArea.XMax; fX += _fXAxisStep.Value)
+            for (float fX = _graphArea.XMin; fX <= _graphArea.XMax + _fXAxisStep.Value / 2; fX += _fXAxisStep.Value)
             {
                 var strTmp = OnXAxisName?.Invoke(fX);
                 if (strTmp == null)
                 {
-                    // Fractional X steps get that many fixed decimals. Example: step 0.1 gives
-                    // log10 = -1, so format N1; step 1 or more prints whole numbers.
-                    int nTmp = (int) Math.Round(Math.Log10(_fXAxisStep.Value));
+                    // Fractional X steps get as many fixed decimals as the step has. Example: step
+                    // 2.5 gives N1, step 0.25 N2; a whole step prints whole numbers.
+                    int nTmp = -((decimal) _fXAxisStep.Value).Scale;
                     if (nTmp >= 0)
                     {
                         strTmp = fX.ToString("0.");
@@ -411,7 +411,7 @@ public partial class LineChart : ComponentBase
         if (_fXAxisStep.HasValue)
         {
             float fIter = _graphArea.XMin;
-            while (fIter <= _graphArea.XMax)
+            while (fIter <= _graphArea.XMax + _fXAxisStep.Value / 2)
             {
                 yield return ToViewX(fIter);
                 fIter += _fXAxisStep.Value;
@@ -425,7 +425,7 @@ public partial class LineChart : ComponentBase
         if (_fYAxisStep.HasValue)
         {
             float fIter = _graphArea.YMin;
-            while (fIter <= _graphArea.YMax)
+            while (fIter <= _graphArea.YMax + _fYAxisStep.Value / 2)
             {
                 yield return ToViewY(fIter);
                 fIter += _fYAxisStep.Value;
@@ -529,8 +529,10 @@ public partial class LineChart : ComponentBase
     // Used for vertical space
     private int ViewHeight => (int) (ViewWidth / AspectRatio);
 
-    // Equal vertical and horizontal label distributions
-    private float XLabelSize => YLabelSize;
+    // Equal vertical and horizontal label distributions; without Y ticks the X labels follow the
+    // width of one X step instead.
+    private float XLabelSize => _fYAxisStep.HasValue ? YLabelSize
+        : (int) (LabelSizeScale * (int) (_graphArea.Width == 0 ? ViewWidth : ViewWidth * _fXAxisStep!.Value / _graphArea.Width));
 
     private float YLabelSize
     {
@@ -541,9 +543,10 @@ public partial class LineChart : ComponentBase
                 return 0;
             }
 
-            // Label font size follows the pixel height of one Y step. Example: view height 66, one
-            // step a third of the range, gives 22, times 0.22 gives 4.
-            int nTmp = (int) (ViewHeight * _fYAxisStep.Value / _graphArea.Height);
+            // Label font size follows the pixel height of one Y step; a flat range counts as one
+            // step over the whole height. Example: view height 66, one step a third of the range,
+            // gives 22, times 0.22 gives 4.
+            int nTmp = _graphArea.Height == 0 ? ViewHeight : (int) (ViewHeight * _fYAxisStep.Value / _graphArea.Height);
             nTmp = (int) (LabelSizeScale * nTmp);
             return nTmp;
         }

@@ -25,11 +25,11 @@ public class ProjAuthorizeView : AuthorizeView {
 		// "a, b" becomes ["a","b"]; blanks and spaces are dropped.
 		string[] rls = Permissions != null ? Permissions.Split(',', System.StringSplitOptions.RemoveEmptyEntries | System.StringSplitOptions.TrimEntries) : [];
 		// With Proj set, each permission becomes a "PW" prefixed role; no permissions means the
-		// bare "PW" role. Without Proj, an empty list leaves Roles empty.
+		// bare "PW" role. Without Proj, an empty list leaves Roles unset, so any signed-in user passes.
 		if(Proj)
 			Roles = rls.Length == 0 ? $"PW" : string.Join(",", rls.Select(x=> $"PW{x}"));
 		else
-			Roles = string.Join(",", rls.Select(x=> $"{x}"));
+			Roles = rls.Length == 0 ? null : string.Join(",", rls.Select(x=> $"{x}"));
 		// Roles must be assigned before the base call, which reads them.
 		base.OnParametersSet();
 	}

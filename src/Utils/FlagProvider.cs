@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.FileProviders;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -20,7 +21,7 @@ public class FlagProvider : IFlagProvider {
 	private readonly IWebHostEnvironment _webHost;
 	private string? _sPackageId;
 	private List<string>? _cultures;
-	private Dictionary<string, string> _flags = new();
+	private ConcurrentDictionary<string, string> _flags = new();
 
 	private string PackageId {
 		get {

@@ -268,6 +268,8 @@ public partial class WidgetContainer : ComponentBase
 
         // retrieve target col
         var trg = _items.FirstOrDefault(x => x.Id == trgItem.Id);
+        // A widget dropped on itself stays where it is.
+        if (trg == src) return;
         var nTrgCol = 0;
         var colTrgList = new List<WidgetStore>();
         if (trg is null)

@@ -12,7 +12,8 @@ namespace Solvolia.Widget
     public partial class WidgetSelectorDialog
     {
         /// <summary>
-        /// Static, so the scan runs once per process and all dialog instances share its result.
+        /// Static, so the scan runs once per process and all dialog instances share its result. It is
+        /// set only once filled.
         /// </summary>
         static Dictionary<string, Type> _widgets;
         [CascadingParameter]
@@ -24,7 +25,7 @@ namespace Solvolia.Widget
         {
             if (_widgets == null)
             {
-                _widgets = new Dictionary<string, Type>();
+                var widgets = new Dictionary<string, Type>();
 
                 //Scan all DLlS for Widgets
                 var aDlls = Directory.GetFiles(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "*.dll");
@@ -62,8 +63,9 @@ namespace Solvolia.Widget
                     // DeclaredOnly means an inherited one is not found. If two types share a name,
                     // the later one replaces the earlier.
                     var sname = (string)type.GetField(nameof(ProjDescriptionWidget.WidgetName), BindingFlags.Static | BindingFlags.Public | BindingFlags.DeclaredOnly).GetValue(null);
-                    _widgets[sname] = type;
+                    widgets[sname] = type;
                 }
+                _widgets = widgets;
             }
             base.OnInitialized();
         }
