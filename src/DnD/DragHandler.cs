@@ -1,28 +1,29 @@
+using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using System;
 
 namespace Solvolia.DnD
 {
-    public class DragHandler : Microsoft.AspNetCore.Components.ComponentBase
+    public class DragHandler : ComponentBase
     {
-        [Microsoft.AspNetCore.Components.CascadingParameter] private DragDropHandlerParent ParentHandler { get; set; }
+        [CascadingParameter] private DragDropHandlerParent ParentHandler { get; set; }
         /// <summary>
         /// Only for the item being dragged, and DropHandler compares it against its Target with
         /// Equals.
         /// </summary>
-        [Microsoft.AspNetCore.Components.EditorRequired] [Microsoft.AspNetCore.Components.Parameter] public object Source { get; set; }
-        [Microsoft.AspNetCore.Components.Parameter] public Microsoft.AspNetCore.Components.RenderFragment ChildContent { get; set; }
+        [EditorRequired] [Parameter] public object Source { get; set; }
+        [Parameter] public RenderFragment ChildContent { get; set; }
 
-        [Microsoft.AspNetCore.Components.Parameter] public Microsoft.AspNetCore.Components.EventCallback<DnDEventArgs> OnDragStart { get; set; }
-        [Microsoft.AspNetCore.Components.Parameter] public Microsoft.AspNetCore.Components.EventCallback OnDragEnded { get; set; }
+        [Parameter] public EventCallback<DnDEventArgs> OnDragStart { get; set; }
+        [Parameter] public EventCallback OnDragEnded { get; set; }
 
-        [Microsoft.AspNetCore.Components.Parameter] public bool Disabled { get; set; } = false;
+        [Parameter] public bool Disabled { get; set; } = false;
 
         private bool _bIsDragging = false;
         private string _dragID = Guid.NewGuid().ToString();
 
-        [Microsoft.AspNetCore.Components.Parameter]
+        [Parameter]
         public bool IsDragging
         {
             get => _bIsDragging;
@@ -37,7 +38,7 @@ namespace Solvolia.DnD
                 StateHasChanged();
             }
         }
-        [Microsoft.AspNetCore.Components.Parameter] public Microsoft.AspNetCore.Components.EventCallback<bool> IsDraggingChanged { get; set; }
+        [Parameter] public EventCallback<bool> IsDraggingChanged { get; set; }
 
         /// <summary>
         /// Cancelling means setting IsValid to false inside OnDragStart. It is read as soon as
@@ -64,24 +65,24 @@ namespace Solvolia.DnD
             OnDragEnded.InvokeAsync();
         }
 
-        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             // When disabled, the content renders without a wrapper or drag attributes, so it
             // cannot be dragged.
-            if( Disabled ) __builder.AddContent( 0, ChildContent );
+            if( Disabled ) builder.AddContent( 0, ChildContent );
             else
             {
-                __builder.OpenElement( 1, "ul" );
+                builder.OpenElement( 1, "ul" );
                 // Each instance gets its own GUID when it is constructed, so ids never collide
                 // between handlers.
-                __builder.AddAttribute( 2, "id", _dragID );
-                __builder.AddAttribute( 3, "draggable", "true" );
-                __builder.AddAttribute( 4, "ondragstart", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<DragEventArgs>( this, CallDragStarted ) );
-                __builder.AddAttribute( 5, "ondragend", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<DragEventArgs>( this, CallDragEnded ) );
+                builder.AddAttribute( 2, "id", _dragID );
+                builder.AddAttribute( 3, "draggable", "true" );
+                builder.AddAttribute( 4, "ondragstart", EventCallback.Factory.Create<DragEventArgs>( this, CallDragStarted ) );
+                builder.AddAttribute( 5, "ondragend", EventCallback.Factory.Create<DragEventArgs>( this, CallDragEnded ) );
 
-                __builder.AddAttribute( 6, "style", "transform: translate3d(0px, 0px, 0px);" );
-                __builder.AddContent( 7, ChildContent );
-                __builder.CloseElement();
+                builder.AddAttribute( 6, "style", "transform: translate3d(0px, 0px, 0px);" );
+                builder.AddContent( 7, ChildContent );
+                builder.CloseElement();
             }
         }
     }

@@ -1,22 +1,23 @@
+using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 
 namespace Solvolia.DnD
 {
-    public class DropHandler : Microsoft.AspNetCore.Components.ComponentBase
+    public class DropHandler : ComponentBase
     {
-        [Microsoft.AspNetCore.Components.CascadingParameter] private DragDropHandlerParent ParentHandler { get; set; }
+        [CascadingParameter] private DragDropHandlerParent ParentHandler { get; set; }
 
-        [Microsoft.AspNetCore.Components.EditorRequired] [Microsoft.AspNetCore.Components.Parameter] public object Target { get; set; }
-        [Microsoft.AspNetCore.Components.Parameter] public Microsoft.AspNetCore.Components.RenderFragment ChildContent { get; set; }
+        [EditorRequired] [Parameter] public object Target { get; set; }
+        [Parameter] public RenderFragment ChildContent { get; set; }
 
-        [Microsoft.AspNetCore.Components.Parameter] public Microsoft.AspNetCore.Components.EventCallback<DnDEventArgs> OnCanDrop { get; set; }
-        [Microsoft.AspNetCore.Components.Parameter] public Microsoft.AspNetCore.Components.EventCallback<DnDEventArgs> OnDrop { get; set; }
-        [Microsoft.AspNetCore.Components.Parameter] public Microsoft.AspNetCore.Components.EventCallback<object> OnDragOver { get; set; }
+        [Parameter] public EventCallback<DnDEventArgs> OnCanDrop { get; set; }
+        [Parameter] public EventCallback<DnDEventArgs> OnDrop { get; set; }
+        [Parameter] public EventCallback<object> OnDragOver { get; set; }
 
-        [Microsoft.AspNetCore.Components.Parameter] public bool Disabled { get; set; } = false;
+        [Parameter] public bool Disabled { get; set; } = false;
 
-        [Microsoft.AspNetCore.Components.Parameter] public string Class { get; set; }
+        [Parameter] public string Class { get; set; }
 
         /// <summary>
         /// Counts dragenter minus dragleave. Moving over child elements fires extra pairs, e.g.
@@ -26,7 +27,7 @@ namespace Solvolia.DnD
         int _nIsOverCount = 0; // Undgår at den går i stå når trigger overlappende event for flere components med samme drop canvas.
 
         bool _bIsDragOver = false;
-        [Microsoft.AspNetCore.Components.Parameter]
+        [Parameter]
         public bool IsDragOver
         {
             get => _bIsDragOver;
@@ -37,7 +38,7 @@ namespace Solvolia.DnD
                 IsDragOverChanged.InvokeAsync( value );
             }
         }
-        [Microsoft.AspNetCore.Components.Parameter] public Microsoft.AspNetCore.Components.EventCallback<bool> IsDragOverChanged { get; set; }
+        [Parameter] public EventCallback<bool> IsDragOverChanged { get; set; }
 
         void CallDragEnded()
         {
@@ -98,24 +99,24 @@ namespace Solvolia.DnD
             }
         }
 
-        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             // A null Target or Disabled renders the content with no drop zone around it.
-            if( Target == null || Disabled ) __builder.AddContent( 0, ChildContent );
+            if( Target == null || Disabled ) builder.AddContent( 0, ChildContent );
             else
             {
-                __builder.OpenElement( 1, "ul" );
-                __builder.AddAttribute( 2, "class", Class );
+                builder.OpenElement( 1, "ul" );
+                builder.AddAttribute( 2, "class", Class );
                 // Without preventDefault on dragover, the browser never fires drop on this
                 // element.
-                __builder.AddAttribute( 3, "ondragover", "event.preventDefault();" );
-                __builder.AddAttribute( 4, "ondragenter", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<DragEventArgs>( this, CallDragEnter ) );
-                __builder.AddAttribute( 5, "ondragleave", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<DragEventArgs>( this, CallDragLeave ) );
-                __builder.AddAttribute( 6, "ondrop", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<DragEventArgs>( this, CallDrop ) );
-                __builder.AddAttribute( 7, "ondragend", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<DragEventArgs>( this, CallDragEnded ) );
+                builder.AddAttribute( 3, "ondragover", "event.preventDefault();" );
+                builder.AddAttribute( 4, "ondragenter", EventCallback.Factory.Create<DragEventArgs>( this, CallDragEnter ) );
+                builder.AddAttribute( 5, "ondragleave", EventCallback.Factory.Create<DragEventArgs>( this, CallDragLeave ) );
+                builder.AddAttribute( 6, "ondrop", EventCallback.Factory.Create<DragEventArgs>( this, CallDrop ) );
+                builder.AddAttribute( 7, "ondragend", EventCallback.Factory.Create<DragEventArgs>( this, CallDragEnded ) );
 
-                __builder.AddContent( 8, ChildContent );
-                __builder.CloseElement();
+                builder.AddContent( 8, ChildContent );
+                builder.CloseElement();
             }
         }
     }

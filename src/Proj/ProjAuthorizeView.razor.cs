@@ -7,13 +7,13 @@ namespace Solvolia.Proj;
 
 public class ProjAuthorizeView : AuthorizeView {
 
-	[Microsoft.AspNetCore.Components.Parameter]
+	[Parameter]
 	public bool Proj { get; set; } = true;
 
 	/// <summary>
 	/// Comma separated permissions required to show the content.
 	/// </summary>
-	[Microsoft.AspNetCore.Components.Parameter]
+	[Parameter]
 	public string? Permissions { get; set; }
 
 	/// <summary>
@@ -23,7 +23,7 @@ public class ProjAuthorizeView : AuthorizeView {
 	
 	protected override void OnParametersSet() {
 		// "a, b" becomes ["a","b"]; blanks and spaces are dropped.
-		string[] rls = Permissions != null ? Permissions.Split(',', System.StringSplitOptions.RemoveEmptyEntries | System.StringSplitOptions.TrimEntries) : [];
+		string[] rls = Permissions != null ? Permissions.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries) : [];
 		// With Proj set, each permission becomes a "PW" prefixed role; no permissions means the
 		// bare "PW" role. Without Proj, an empty list leaves Roles unset, so any signed-in user passes.
 		if(Proj)

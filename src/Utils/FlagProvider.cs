@@ -50,7 +50,7 @@ public class FlagProvider : IFlagProvider {
 			// the singleton is recreated.
 			_cultures ??= _webHost.WebRootFileProvider
 				.GetDirectoryContents(SubPath)
-				.Where(x => x.Name.EndsWith(".svg", System.StringComparison.OrdinalIgnoreCase))
+				.Where(x => x.Name.EndsWith(".svg", StringComparison.OrdinalIgnoreCase))
 				.Select(x => Path.GetFileNameWithoutExtension(x.Name).ToLower())
 				.ToList();
 			return _cultures;

@@ -36,7 +36,7 @@ public partial class WidgetContainer : ComponentBase
     {
         get { return _items.Any(); }
     }
-    private System.Collections.Generic.List<bool> _dragOvers = [];
+    private List<bool> _dragOvers = [];
     protected override async Task OnInitializedAsync()
 	{
 		await ReloadContentAsync();
