@@ -385,7 +385,7 @@ public partial class LineChart : ComponentBase
         builder.OpenComponent<MudStack>(67);
         builder.AddComponentParameter(68, "Row", true);
         builder.AddComponentParameter(69, "Spacing", 3);
-        builder.AddComponentParameter(70, "Justify", (Justify?) Justify.Center);
+        builder.AddComponentParameter(70, "Justify", Justify.Center);
         // The legend sits outside the svg and lists only named series, each in its plot colour.
         builder.AddAttribute(71, "ChildContent", (RenderFragment) (legend =>
         {

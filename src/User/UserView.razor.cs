@@ -32,7 +32,7 @@ public class UserView : ComponentBase {
 			return;
 		builder.OpenComponent<MudStack>(0);
 		builder.AddComponentParameter(1, "Row", true);
-		builder.AddComponentParameter(2, "AlignItems", (AlignItems?)AlignItems.Center);
+		builder.AddComponentParameter(2, "AlignItems", AlignItems.Center);
 		builder.AddAttribute(3, "ChildContent", (RenderFragment)(content => {
 			if(ShowAvatar) {
 				// Priority: picture, then the uppercased first letter of the name, then an empty
@@ -40,8 +40,8 @@ public class UserView : ComponentBase {
 				if(!string.IsNullOrEmpty(User.PictureUrl)) {
 					content.OpenComponent<MudImage>(4);
 					content.AddComponentParameter(5, "Class", "rounded-lg");
-					content.AddComponentParameter(6, "Width", (int?)Size);
-					content.AddComponentParameter(7, "Height", (int?)Size);
+					content.AddComponentParameter(6, "Width", Size);
+					content.AddComponentParameter(7, "Height", Size);
 					content.AddComponentParameter(8, "ObjectFit", ObjectFit.Contain);
 					content.AddComponentParameter(9, "Src", User.PictureUrl);
 					content.CloseComponent();

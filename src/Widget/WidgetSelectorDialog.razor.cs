@@ -79,7 +79,7 @@ namespace Solvolia.Widget
             // The list binds each KeyValuePair entry as the item value, so the selection is
             // unboxed back to that pair; OK is disabled while nothing is selected.
             var value = (KeyValuePair<string, Type>)_sel;
-            MudDialog.Close<Type>(value.Value);
+            MudDialog.Close(value.Value);
         }
     }
     public static class WidgetSelectorDialogEx
