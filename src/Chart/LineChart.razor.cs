@@ -139,8 +139,7 @@ public partial class LineChart : ComponentBase
         {
             for (float fY = _graphArea.YMin; fY <= _graphArea.YMax + _fYAxisStep.Value / 2; fY += _fYAxisStep.Value)
             {
-                string? strTmp;
-                strTmp = OnYAxisName?.Invoke(fY);
+                var strTmp = OnYAxisName?.Invoke(fY);
                 if (strTmp == null)
                 {
                     // Decimal places for Y labels follow the step's own decimals. Example: step
@@ -547,8 +546,7 @@ public partial class LineChart : ComponentBase
             // step over the whole height. Example: view height 66, one step a third of the range,
             // gives 22, times 0.22 gives 4.
             int nTmp = _graphArea.Height == 0 ? ViewHeight : (int) (ViewHeight * _fYAxisStep.Value / _graphArea.Height);
-            nTmp = (int) (LabelSizeScale * nTmp);
-            return nTmp;
+            return (int) (LabelSizeScale * nTmp);
         }
     }
 
@@ -568,8 +566,7 @@ public partial class LineChart : ComponentBase
         float fOffset = _yLabels.Any() ? _nVPXOffset : 0;
         float fVWidth = ViewWidth - 2 * VPPadding - fOffset;
 
-        int nRes = (int) (VPPadding + fOffset + fVWidth * fVal / _graphArea.Width);
-        return nRes;
+        return (int) (VPPadding + fOffset + fVWidth * fVal / _graphArea.Width);
     }
 
     private int ToViewY(float fVal)
@@ -588,8 +585,7 @@ public partial class LineChart : ComponentBase
         float fYOffset = VPPadding + fOffset;
         // SVG y grows downward, so the value is flipped against ViewHeight; the label band is kept
         // at the bottom.
-        int nRes = (int) (ViewHeight - (fYOffset + fVHeight * fVal / _graphArea.Height));
-        return nRes;
+        return (int) (ViewHeight - (fYOffset + fVHeight * fVal / _graphArea.Height));
     }
 
     #endregion

@@ -36,15 +36,13 @@ public class LineChartItem
                 return null;
             }
 
-            BBox bRes = new BBox()
+            return new BBox()
             {
                 XMin = Points.Min(x => x.X),
                 XMax = Points.Max(x => x.X),
                 YMin = Points.Min(x => x.Y),
                 YMax = Points.Max(x => x.Y)
             };
-
-            return bRes;
         }
     }
 }
