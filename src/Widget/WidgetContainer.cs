@@ -14,7 +14,7 @@ namespace Solvolia.Widget;
 public partial class WidgetContainer : ComponentBase
 {
 	[Parameter]
-	public int Columns { get; set; } = 3;
+	public int Columns { get; set; } = ColCount;
 	private const int ColCount = 3;
 	[Parameter]
 	public string? StorageKey { get; set; }
