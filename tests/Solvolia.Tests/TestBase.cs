@@ -1,4 +1,5 @@
 using Framework.Core.Proj;
+using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Server.ProtectedBrowserStorage;
 using Microsoft.AspNetCore.DataProtection;
 using Microsoft.Extensions.DependencyInjection;
@@ -80,7 +81,7 @@ public class NoteWidget : BaseWidget
 	protected override Task OnExport() { Exports++; return Task.CompletedTask; }
 	public override void OnUpdtStore(WidgetStore store) => store.Data["text"] = "edited";
 
-	protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
+	protected override void BuildRenderTree(RenderTreeBuilder builder)
 	{
 		builder.AddContent(0, "Text: " + GetData<string>("text"));
 	}
